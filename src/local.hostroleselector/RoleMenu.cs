@@ -98,7 +98,7 @@ namespace HostRoleSeries
                 if (pending == null) return;
                 string requested = pending;
                 pending = null;
-                if (!roles.Select(requested)) { notice = "This role is disabled in its config."; return; }
+                if (!roles.Select(requested)) { notice = "This role is disabled in its config."; noticeUntil = Time.unscaledTime + 4f; return; }
                 preferred.Value = requested;
                 if (!Config.SaveOnConfigSet) Config.Save();
                 notice = "Role: " + (requested == RoleRegistry.None ? "NONE" : Array.Find(entries, e => e.Id == requested).Name);
