@@ -57,7 +57,7 @@ namespace BepInEx.Configuration
             if (File.Exists(path))
                 foreach (string line in File.ReadAllLines(path).Select(l => l.Trim()))
                     if (line.StartsWith("[")) section = line.Trim('[', ']');
-                    else if (line.Contains("=") && !line.StartsWith("#")) saved[section + "." + line.Split('=')[0].Trim()] = line.Substring(line.IndexOf('=') + 1).Trim();
+                    else if (line.Contains("=") && !line.StartsWith("#")) { string[] pair = line.Split(new[] { '=' }, 2); saved[section + "." + pair[0].Trim()] = pair[1].Trim(); }
         }
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
         {

@@ -23,7 +23,8 @@ public class PluginTests : IDisposable
     string Run(bool click) { output.GetStringBuilder().Clear(); Host.Frame(plugin, click); return output.ToString(); }
     string Frame(params KeyCode[] keys) { Input.down.UnionWith(keys); return Run(false); }
     string Click(float x, float y) { Input.mousePosition = new Vector3(x, Screen.height - y); return Run(true); }
-    static string Config => File.ReadAllText("BepInEx/config/local.bei.hostroleselector.cfg");
+    const string ConfigPath = "BepInEx/config/" + RoleMenu.PluginId + ".cfg";
+    static string Config => File.ReadAllText(ConfigPath);
 
     [Fact]
     public void Load_BindsTheDefaults_AndTheEditedFileIsReadAtTheNextStart()
@@ -32,7 +33,7 @@ public class PluginTests : IDisposable
         Assert.Contains("RoleMenuKey = F5\n", Config);
         Assert.Contains("SelectedRole = \n", Config);
         UnityEngine.Object.Destroy(plugin);
-        File.WriteAllText("BepInEx/config/local.bei.hostroleselector.cfg", "[Controls]\nRoleMenuKey = LeftControl + F5\n[Selection]\nSelectedRole = b\n");
+        File.WriteAllText(ConfigPath, "[Controls]\nRoleMenuKey = LeftControl + F5\n[Selection]\nSelectedRole = b\n");
         Load(); Role("a", 1); Role("b", 2);
         Frame();
         Assert.True(RoleMenu.IsSelected("b"));
