@@ -73,7 +73,7 @@ namespace HostRoleSeries
         {
             try
             {
-                if (!WorldReady()) { open = false; pending = null; roles.Select("none"); initialized = false; return; }
+                if (!WorldReady()) { open = false; pending = null; roles.Select(RoleRegistry.None); initialized = false; return; }
                 if (!initialized) { roles.Select(roles.Initial(preferred.Value)); initialized = true; }
                 roles.Validate();
                 if (!MenuReady()) { open = false; pending = null; return; }
