@@ -15,7 +15,7 @@ namespace HostRoleSeries
         public const string PluginId = "local.bei.hostroleselector";
         private static RoleMenu instance;
         private readonly RoleRegistry roles = new RoleRegistry();
-        private readonly List<InputKey> blockInputs = new List<InputKey>();
+        private readonly List<InputKey> allowedInputs = new List<InputKey>();
         private ConfigEntry<KeyboardShortcut> menuKey;
         private ConfigEntry<string> preferred;
         private string notice = "";
@@ -88,7 +88,7 @@ namespace HostRoleSeries
                 if (BepUnityInput.Current.GetKeyDown(KeyCode.Escape)) { open = false; pending = null; return; }
                 if (CursorManager.instance) SemiFunc.CursorUnlock(0.1f);
                 if (CameraAim.Instance) CameraAim.Instance.OverrideAimStop();
-                if (InputManager.instance) InputManager.instance.DisableControlsExcept(0.1f, blockInputs);
+                if (InputManager.instance) InputManager.instance.DisableControlsExcept(0.1f, allowedInputs);
                 int options = entries.Length + 1;
                 highlighted = Mathf.Clamp(highlighted, 0, options - 1);
                 if (BepUnityInput.Current.GetKeyDown(KeyCode.LeftArrow) || BepUnityInput.Current.GetKeyDown(KeyCode.UpArrow)) highlighted = (highlighted + options - 1) % options;
