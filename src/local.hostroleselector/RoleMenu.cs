@@ -31,7 +31,7 @@ namespace HostRoleSeries
         {
             menuKey = Config.Bind("Controls", "RoleMenuKey", new KeyboardShortcut(KeyCode.F5), "Open the shared host-role menu. Arrows: select; Enter: apply; Escape: cancel.");
             preferred = Config.Bind("Selection", "SelectedRole", "", "Last selected role ID, or none. Empty selects the first installed enabled role on startup.");
-		    instance = this;
+            instance = this;
         }
         public static void Register(string id, string name, string description, int order, Func<bool> available, Action<bool> apply)
         {
